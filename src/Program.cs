@@ -100,8 +100,8 @@ namespace DrawLogo
                     }
                 }
 
-                if (gedDirectory[gedDirectory.Length - 1] != '\\')
-                    gedDirectory = gedDirectory + '\\';
+                if (gedDirectory[gedDirectory.Length - 1] != System.IO.Path.DirectorySeparatorChar)
+                    gedDirectory = gedDirectory + System.IO.Path.DirectorySeparatorChar;
 
                 Image imgLogoVO = null;
                 Image imgLogoLLD = null;
@@ -225,11 +225,11 @@ namespace DrawLogo
 
                 if (string.IsNullOrEmpty(cntId) || string.IsNullOrEmpty(cntSeq))
                 {
-                    fileName = gedDirectory + immat + " - " + idVO + @"\" + nomDocument;
+                    fileName = gedDirectory + immat + " - " + idVO + System.IO.Path.DirectorySeparatorChar + nomDocument;
                 }
                 else
                 {
-                    fileName = gedDirectory + immat + " - " + idVO + @"\" + immat + " - " + idVO + " - " + cntId + " - " + cntSeq + @"\" + nomDocument;
+                    fileName = gedDirectory + immat + " - " + idVO + System.IO.Path.DirectorySeparatorChar + immat + " - " + idVO + " - " + cntId + " - " + cntSeq + System.IO.Path.DirectorySeparatorChar + nomDocument;
                 }
 
                 ret = Library.ImageProcessing.SetLogoToImage(fileName, logo, qualite);
@@ -252,11 +252,11 @@ namespace DrawLogo
 
                 if (direct)
                 {
-                    fileName = gedDirectory + immat + " - " + idVO + @"\" + nomDocument;
+                    fileName = gedDirectory + immat + " - " + idVO + System.IO.Path.DirectorySeparatorChar + nomDocument;
                 }
                 else
                 {
-                    fileName = gedDirectory + immat + " - " + idVO + @"\" + immat + " - " + idVO + " - " + cntId + " - " + cntSeq + @"\" + nomDocument;
+                    fileName = gedDirectory + immat + " - " + idVO + System.IO.Path.DirectorySeparatorChar + immat + " - " + idVO + " - " + cntId + " - " + cntSeq + System.IO.Path.DirectorySeparatorChar + nomDocument;
                 }
 
                 if (idSousType == 1 || idSousType == 2)
