@@ -9,7 +9,7 @@ namespace DrawLogo.Library
         public const int ERROR_CODE = -1;
         public const int SUCCES_CODE = 0;
 
-        public const string CONNECTION_STRING = "Data Source=db-server.example;Initial Catalog=Documents;User ID=sa;Password=<password>;Persist Security Info = True;MultipleActiveResultSets=True";
+        public static readonly string CONNECTION_STRING = System.Environment.GetEnvironmentVariable("DRAWLOGO_CONNECTION_STRING") ?? "Data Source=db-server.example;Initial Catalog=Documents;User ID=sa;Password=<password>;Persist Security Info = True;MultipleActiveResultSets=True";
         public const int RETOUR_SIZE = 4000;
 
         public const string LOGFILE = "";
