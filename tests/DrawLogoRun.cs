@@ -11,7 +11,7 @@ namespace DrawLogo.Tests
 {
     /// <summary>
     /// Runs the built DrawLogo.exe under mono, in a folder of images drawn for each test:
-    /// a blue JPEG photo, a red VO logo and a green LLD logo.
+    /// a red VO logo, a green LLD logo and the blue JPEG photos that MakePhoto draws.
     /// </summary>
     public abstract class DrawLogoRun : IDisposable
     {
