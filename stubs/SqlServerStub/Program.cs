@@ -106,7 +106,6 @@ namespace DrawLogo.SqlServerStub
             string name = Encoding.Unicode.GetString(rpc, offset + 2, 2 * BitConverter.ToUInt16(rpc, offset));
             string[] lines = File.ReadAllLines(Path.Combine(folder, name + ".tsv"));
             string[][] columns = lines[0].Split('\t').Select(column => column.Split(' ')).ToArray();
-            string[] types = columns.Select(column => column[1]).ToArray();
 
             // COLMETADATA: user type, flags (nullable), TYPE_INFO, name
             writer.Write((byte)0x81);
@@ -136,9 +135,9 @@ namespace DrawLogo.SqlServerStub
             {
                 string[] cells = line.Split('\t');
                 writer.Write((byte)0xD1);
-                for (int i = 0; i < types.Length; i++)
+                for (int i = 0; i < columns.Length; i++)
                 {
-                    if (types[i] == "nvarchar")
+                    if (columns[i][1] == "nvarchar")
                     {
                         byte[] text = Encoding.Unicode.GetBytes(cells[i]);
                         writer.Write(cells[i].Length == 0 ? (ushort)0xFFFF : (ushort)text.Length);
@@ -148,7 +147,7 @@ namespace DrawLogo.SqlServerStub
                     {
                         writer.Write((byte)0);
                     }
-                    else if (types[i] == "int")
+                    else if (columns[i][1] == "int")
                     {
                         writer.Write((byte)4);
                         writer.Write(int.Parse(cells[i]));
