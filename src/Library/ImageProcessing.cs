@@ -52,6 +52,7 @@ namespace DrawLogo.Library
 
                     codecParams.Param[0] = new EncoderParameter(encoder, qualite);
                     bitmap.Save(imgPath, codecInfo, codecParams);
+                    bitmap.Dispose();
                     Utils.WriteToLogFile(string.Format("Réussi pour {0}.", imgPath));
                 }
                 catch (Exception ex)
