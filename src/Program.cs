@@ -94,7 +94,7 @@ namespace DrawLogo
                             {
                                 System.Console.WriteLine("Erreur : incorrecte qualité, {0} hors de [0-100].", qualite);
                                 System.Console.WriteLine("Le programme utilise la valeur = 80L par défaut.");
-                                qualite = 80;
+                                qualite = Constants.QUALITE;
                             }
                             break;
                     }

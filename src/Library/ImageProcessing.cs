@@ -58,7 +58,7 @@ namespace DrawLogo.Library
                 catch (Exception ex)
                 {
                     Utils.WriteToLogFile(string.Format("Erreur pour {0}. Message d'erreur: {1}.", imgPath, ex.Message));
-                    ret = -1;
+                    ret = Constants.ERROR_CODE;
                 }
             }
 
