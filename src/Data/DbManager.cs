@@ -67,7 +67,7 @@ namespace DrawLogo.Data
 
         public static T CreateObject<T>(SqlDataReader curRow) where T : new()
         {
-            T t = (default(T));
+            T t = default(T);
             if (t == null)
             {
                 t = new T();

@@ -84,7 +84,7 @@ namespace DrawLogo.Library
 
         public static Image ResizeImageByWidth(Image toResizeImage, int imageWidth)
         {
-            float ratio = (float)imageWidth / (float)toResizeImage.Width;
+            float ratio = (float)imageWidth / toResizeImage.Width;
             int imageHeight = (int)(toResizeImage.Height * ratio);
 
             return ResizeImage(toResizeImage, new Size(imageWidth, imageHeight));
