@@ -40,7 +40,7 @@ namespace DrawLogo
                 string logoPath = string.Empty;
                 string logoPathLLD = string.Empty;
 
-                string ged = string.Empty;
+                string idVO = string.Empty;
                 string immat = string.Empty;
                 string nom = string.Empty;
                 string cntId = string.Empty;
@@ -65,7 +65,7 @@ namespace DrawLogo
                             imgPath = args[++i];
                             break;
                         case "/V":
-                            ged = args[++i];
+                            idVO = args[++i];
                             break;
                         case "/I":
                             immat = args[++i];
@@ -141,11 +141,11 @@ namespace DrawLogo
                 }
                 else if (type == 3)     // utilise informations passées par argument
                 {
-                    ret = SetLogoByDocInfo(imgLogoVO, ged, immat, cntId, cntSeq, nom, gedDirectory, qualite);
+                    ret = SetLogoByDocInfo(imgLogoVO, idVO, immat, cntId, cntSeq, nom, gedDirectory, qualite);
                 }
                 else if (type == 1 || type == 2)
                 {
-                    ret = SetLogoByDocInfo(imgLogoLLD, ged, immat, cntId, cntSeq, nom, gedDirectory, qualite);
+                    ret = SetLogoByDocInfo(imgLogoLLD, idVO, immat, cntId, cntSeq, nom, gedDirectory, qualite);
                 }
 
                 System.Console.WriteLine("Temps d'exécution : {0}.", (DateTime.Now) - startProg);      // reference the end time of the program
