@@ -173,9 +173,9 @@ namespace DrawLogo
                     {
                         var result = dao.CHARGER_GED_DOCUMENT_PHOTOS();
 
-                        foreach (CHARGER_GED_DOCUMENT_PHOTOS_Data items in result.Data)
+                        foreach (CHARGER_GED_DOCUMENT_PHOTOS_Data item in result.Data)
                         {
-                            ret = SetLogoByDocInfo(imgLogoVO, imgLogoLLD, items.IdVO.ToString(), items.Immat, items.CNT_ID, items.CNT_SEQ.ToString(), items.Nom, items.Direct, items.IdSousType, gedDirectory, qualite);
+                            ret = SetLogoByDocInfo(imgLogoVO, imgLogoLLD, item.IdVO.ToString(), item.Immat, item.CNT_ID, item.CNT_SEQ.ToString(), item.Nom, item.Direct, item.IdSousType, gedDirectory, qualite);
                         }
                     }
                 }
